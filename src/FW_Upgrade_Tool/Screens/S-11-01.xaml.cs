@@ -4,7 +4,6 @@ namespace FW_Upgrade_Tool.Screens
     using System.Windows;
     using FW_Upgrade_Tool.Classes;
     using FW_Upgrade_Tool.Cultures;
-    using Fenvevo.Core.Entities.Printer;
     using Microsoft.Win32;
 
     using Screens;

@@ -11,7 +11,6 @@ using System.Net;
 using Fenvevo.Core.Adaptors.Snmp;
 using Fenvevo.Device.Controllers.FirmwareController.DeviceCommunicator;
 using static Fenvevo.Device.Controllers.FirmwareController.FirmwareController;
-using static Fenvevo.Device.Commons.CommonHandler;
 using System.Threading.Tasks;
 using System.Threading;
 

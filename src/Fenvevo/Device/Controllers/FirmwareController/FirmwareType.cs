@@ -1,5 +1,4 @@
 using log4net;
-using Fenvevo.Core.FileFolder;
 
 namespace Fenvevo.Device.Controllers.FirmwareController
 {

@@ -1,7 +1,6 @@
 using FW_Upgrade_Tool.Classes;
 
 using Fenvevo.Core.Adaptors.Soap;
-using Fenvevo.Device.Definitions;
 
 using System.Threading.Tasks;
 

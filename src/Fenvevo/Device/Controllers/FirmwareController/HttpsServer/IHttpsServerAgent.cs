@@ -1,7 +1,6 @@
 using System.Net;
 using System.Collections.Generic;
 
-using Fenvevo.Core.Security.Protection.Files;
 
 namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
 {

@@ -1,6 +1,7 @@
 using System;
 using Fenvevo.Core.Adaptors.Soap;
 using Fenvevo.Core.Services.Soap.FeatureExtention.FirmwareUpgrade;
+using Fenvevo.Device.Controllers.FirmwareController.DeviceCommunicator;
 using log4net;
 using Sample;
 
