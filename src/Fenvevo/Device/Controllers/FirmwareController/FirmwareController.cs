@@ -86,8 +86,8 @@ namespace Fenvevo.Device.Controllers.FirmwareController
         }
 
       /// <summary>
-      /// The upgrader's progress and finish events are not subscribed here, so this controller's
-      /// events are not raised for this upgrade. UpgradeAsync is not awaited.
+      /// The upgrader's progress and finish events are raised through this controller's events,
+      /// as in the other overloads. UpgradeAsync is not awaited.
       /// </summary>
       public void Upgrade(UpgradeSource source, UpgradeTarget target)
       {
@@ -97,6 +97,9 @@ namespace Fenvevo.Device.Controllers.FirmwareController
          }
          var fw = FirmwareSource.Create(source).ObtainFirmware(target);
          var upgrader = FirmwareUpgrader.Create(fw, true);
+         upgrader.ProgressReport += new ProgressEventHandler(upgrader_ProgressReport);
+         upgrader.FinishReport += new FinishEventHandler(upgrader_FinishReport);
+         upgraders[target] = upgrader;
          upgrader.UpgradeAsync(target);
       }
 

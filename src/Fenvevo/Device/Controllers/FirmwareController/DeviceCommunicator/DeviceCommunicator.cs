@@ -71,8 +71,8 @@ namespace Fenvevo.Device.Controllers.FirmwareController.DeviceCommunicator
         public void WaitReboot(string address)
         {
             Log.Info("DeviceComunicator.WaitReboot(): Started");
-            // The token only stops the task from starting; once running the loops never check it,
-            // so the wait is not capped at 30 minutes.
+            // Both loops check the token, so the wait ends after 30 minutes with the
+            // TaskCanceledException that the callers catch.
             using (var source = new CancellationTokenSource(1800000)) // 30 minutes
             {
                 Task.Run(() =>
@@ -85,8 +85,9 @@ namespace Fenvevo.Device.Controllers.FirmwareController.DeviceCommunicator
 
                         while (formerly_alive)
                         {
-                            // Ping.Send throws on an unresolvable address; that surfaces from Wait
-                            // as an AggregateException.
+                            source.Token.ThrowIfCancellationRequested();
+                            // Ping.Send throws on an unresolvable address; that surfaces from the
+                            // wait unwrapped.
                             PingReply r = ping.Send(address, PingTimeout);
                             if (r == null || r.Status != IPStatus.Success)
                             {
@@ -105,6 +106,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.DeviceCommunicator
 
                         while (!formerly_alive)//start pinging
                         {
+                            source.Token.ThrowIfCancellationRequested();
                             PingReply r = ping.Send(address, PingTimeout);
                             if (r != null && r.Status == IPStatus.Success)
                             {
@@ -116,7 +118,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.DeviceCommunicator
                             }
                         }
                     }
-                }, source.Token).Wait();
+                }, source.Token).GetAwaiter().GetResult();
             }
 
             Log.Info("DeviceComunicator.WaitReboot(): Finished");

@@ -61,9 +61,8 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders {
 
         public static FirmwareUpgrader Create(Firmware firmware, string modelName, bool forceIPv4) {
             FirmwareUpgrader upgrader = null;
-            // Only delegates when firmware or its type is null, so this overload returns null for
-            // every input; modelName is not used.
-            if (firmware == null || firmware.Type == null) {
+            // Delegates for a firmware with a type; modelName is not used.
+            if (firmware != null && firmware.Type != null) {
                 upgrader = FirmwareUpgrader.Create(firmware, false);
             }
             return upgrader;

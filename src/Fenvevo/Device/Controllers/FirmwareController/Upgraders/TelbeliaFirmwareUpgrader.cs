@@ -181,8 +181,8 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders
                     strErrMsg = StringResources.UnknownErr;
                 }
 
-                // This path stops the HTTP agent, not the HTTPS agent that served the files.
-                server.StopServer();
+                // Stops the HTTPS agent that served the files.
+                serverAgent.StopServer();
 
                 return this.Finish(target, strErrMsg, 1);
             }
