@@ -89,7 +89,7 @@ namespace Fenvevo.Core.Adaptors.Soap
             {
                 return;
             }
-            var settings = new XmlWriterSettings { OmitXmlDeclaration = true, ConformanceLevel = ConformanceLevel.Fragment };
+            var settings = new XmlWriterSettings { OmitXmlDeclaration = true };
             using (var writer = XmlWriter.Create(parameters, settings))
             {
                 if (value is string || value is Enum || value.GetType().IsPrimitive)
