@@ -5,12 +5,11 @@ namespace ICSharpCode.Core
 {
     public class CoreStartup
     {
+        /// <summary>applicationName is not used by this stand-in.</summary>
         public CoreStartup(string applicationName)
         {
-            ApplicationName = applicationName;
         }
 
-        public string ApplicationName { get; }
         public string ConfigDirectory { get; set; }
         public string DataDirectory { get; set; }
 

@@ -15,47 +15,42 @@ namespace Fenvevo.Core.Adaptors.Soap
     {
         public enum AuthenticationModeValues { Normal, Digest }
 
+        private readonly bool useHttps;
+        private readonly int port;
+
         public SoapParams(string address)
         {
             Address = address;
-            Port = 9090;
+            port = 9090;
             SoapTimeout = 10000;
             AuthenticationMode = AuthenticationModeValues.Normal;
         }
 
         /// <summary>
         /// useHttps picks the scheme, soapTimeout is in milliseconds and digest selects Digest
-        /// authentication; useAuthentication, domain and realm are kept only.
+        /// authentication; this stand-in does not use useAuthentication, domain and realm.
         /// </summary>
         public SoapParams(string address, bool useHttps, bool useAuthentication, int port, int soapTimeout,
                           string user, string password, string domain, string realm, bool digest) : this(address)
         {
-            UseHttps = useHttps;
-            UseAuthentication = useAuthentication;
-            Port = port;
+            this.useHttps = useHttps;
+            this.port = port;
             SoapTimeout = soapTimeout;
             User = user;
             Password = password;
-            Domain = domain;
-            Realm = realm;
             AuthenticationMode = digest ? AuthenticationModeValues.Digest : AuthenticationModeValues.Normal;
         }
 
         public string Address { get; set; }
-        public bool UseHttps { get; set; }
-        public bool UseAuthentication { get; set; }
-        public int Port { get; set; }
         public int SoapTimeout { get; set; }
         public string User { get; set; }
         public string Password { get; set; }
-        public string Domain { get; set; }
-        public string Realm { get; set; }
         public AuthenticationModeValues AuthenticationMode { get; set; }
 
         /// <summary>scheme://address:port of the printer's SOAP services.</summary>
         public string Uri
         {
-            get { return (UseHttps ? "https" : "http") + "://" + Address + ":" + Port.ToString(CultureInfo.InvariantCulture); }
+            get { return (useHttps ? "https" : "http") + "://" + Address + ":" + port.ToString(CultureInfo.InvariantCulture); }
         }
     }
 
@@ -125,7 +120,7 @@ namespace Fenvevo.Core.Adaptors.Soap
         internal string ToEnvelope()
         {
             string header = token == null ? string.Empty
-                : $"<soap:Header><{prefix}:usertoken xmlns:{prefix}=\"{methodNamespace}\">{SecurityElementEscape(token)}</{prefix}:usertoken></soap:Header>";
+                : $"<soap:Header><{prefix}:usertoken xmlns:{prefix}=\"{methodNamespace}\">{System.Security.SecurityElement.Escape(token)}</{prefix}:usertoken></soap:Header>";
             return $"<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"{EnvelopeNamespace}\">{header}<soap:Body>"
                  + $"<{prefix}:{method} xmlns:{prefix}=\"{methodNamespace}\">{parameters}</{prefix}:{method}></soap:Body></soap:Envelope>";
         }
@@ -165,11 +160,6 @@ namespace Fenvevo.Core.Adaptors.Soap
             {
                 return serializer.Deserialize(reader);
             }
-        }
-
-        private static string SecurityElementEscape(string text)
-        {
-            return System.Security.SecurityElement.Escape(text);
         }
     }
 }

@@ -23,7 +23,6 @@ namespace Fenvevo.Core.Services.Soap.FeatureExtention.FirmwareUpgrade
 
     public enum PROTOCOL_TYPE
     {
-        fwupdate_protocol_type_http,
         fwupdate_protocol_type_https,
     }
 
