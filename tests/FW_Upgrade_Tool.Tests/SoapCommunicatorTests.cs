@@ -27,8 +27,11 @@ namespace FW_Upgrade_Tool.Tests
             Assert.Equal("AUTHENTICATION_TYPE_DIGEST", peer.Calls["login_system"].Call.Elements().First(e => e.Name.LocalName == "authentication_method").Value);
             var (call, token) = peer.Calls["start_firmware_update"];
             Assert.Equal(SoapPeer.Token + "-admin", token);
-            Assert.Equal(new[] { "127.0.0.2", "8443", "nwdl/", "DL_NWDL.ABC", "fwupdate_protocol_type_https" },
-                         new[] { "ipv4_address", "port_number", "path", "master_file_name", "protocol" }
+            // The download host is simple content: the address is the element's own text.
+            var host = call.Descendants().First(e => e.Name.LocalName == "ipv4_address");
+            Assert.Equal((false, "127.0.0.2"), (host.HasElements, host.Value));
+            Assert.Equal(new[] { "8443", "nwdl/", "DL_NWDL.ABC", "fwupdate_protocol_type_https" },
+                         new[] { "port_number", "path", "master_file_name", "protocol" }
                              .Select(name => call.Descendants().First(e => e.Name.LocalName == name).Value));
         }
 

@@ -2,6 +2,7 @@
 // which no package registry serves. Each call posts SOAP to Url with the user token in its header.
 using System;
 using System.Net;
+using System.Xml.Serialization;
 using Fenvevo.Core.Adaptors.Soap;
 using Fenvevo.Core.Services.Soap.AuthenticationAuthorization;
 
@@ -28,6 +29,7 @@ namespace Fenvevo.Core.Services.Soap.FeatureExtention.FirmwareUpgrade
 
     public class IPV4_ADDRESS_TYPE
     {
+        [XmlText]
         public string Value;
     }
 
