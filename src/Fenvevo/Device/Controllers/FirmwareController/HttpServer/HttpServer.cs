@@ -198,8 +198,8 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
                 else
                 {
                     IPEndPoint bindPoint = new IPEndPoint(IPAddress.Parse(parameters.Address), parameters.Port);
-                    // The bind result is ignored here; a failed bind leaves shutdown false.
-                    BindSocket(bindPoint);
+                    // A failed bind shuts the server down, as in the "localhost" branch.
+                    shutdown = !BindSocket(bindPoint);
                     
                 }
             }
@@ -325,9 +325,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
                                 {
                                     foreach (UnicastIPAddressInformation ip in properties.UnicastAddresses)
                                     {
-                                        // Only IPv4 addresses are returned, even for an IPv6
-                                        // destination on the matched interface.
-                                        if (ip.Address.AddressFamily == AddressFamily.InterNetwork)
+                                        if (ip.Address.AddressFamily == AddressFamily.InterNetworkV6)
                                         {
                                             retAddress = ip.Address;
                                             return retAddress;
@@ -378,6 +376,8 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
                     ThreadPool.QueueUserWorkItem(Process, clientSock);
                 }
             }
+            // Frees the port; listener is null only when Init failed before creating it.
+            listener?.Close();
         }
 
         private void Process(object socket)
@@ -465,7 +465,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
                     FileInfo fi = new FileInfo(GetRepositoryPath() + "\\" + firmware);
                     if (fi.FullName.StartsWith(repositoryFolder, StringComparison.OrdinalIgnoreCase) && fi.Exists)
                     {
-                        FileStream fs = fi.OpenRead();
+                        using FileStream fs = fi.OpenRead();
                         
                         // The whole file is held in memory together with a second copy in result,
                         // about twice the file size.

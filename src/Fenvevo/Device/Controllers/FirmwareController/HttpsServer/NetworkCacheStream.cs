@@ -15,6 +15,8 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
         private object _streamLock = null;
         private AutoResetEvent _blockReadEvent = null;
         private Task _readTask = null;
+        private bool _baseStreamEnded = false;
+        private Exception _baseStreamError = null;
         public override bool CanRead
         {
             get
@@ -91,29 +93,39 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
                 {
                     try
                     {
-                        if (_baseStream.DataAvailable)
+                        // Read waits for data; 0 means that the peer has closed the connection.
+                        var buffer = new byte[BufferSize];
+                        var count = _baseStream.Read(buffer, 0, buffer.Length);
+                        if (count > 0 && _stream != null)
                         {
-                            var buffer = new byte[BufferSize];
-                            var count = _baseStream.Read(buffer, 0, buffer.Length);
-                            if (count > 0 && _stream != null)
+                            _blockReadEvent.Reset();
+
+                            lock (_streamLock)
                             {
-                                _blockReadEvent.Reset();
-
-                                lock (_streamLock)
-                                {
-                                    var position = _stream.Position;
-                                    _stream.Position = _stream.Length;
-                                    _stream.Write(buffer, 0, count);
-                                    _stream.Position = position;
-                                }
-
-                                _blockReadEvent.Set();
+                                var position = _stream.Position;
+                                _stream.Position = _stream.Length;
+                                _stream.Write(buffer, 0, count);
+                                _stream.Position = position;
                             }
+
+                            _blockReadEvent.Set();
+                        }
+                        else
+                        {
+                            break;
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        _baseStreamError = ex;
+                        break;
                     }
+                }
+                // A waiting Read wakes up, takes what is cached and then gets the end or the error.
+                lock (_streamLock)
+                {
+                    _baseStreamEnded = true;
+                    _blockReadEvent.Set();
                 }
             });
         }
@@ -146,7 +158,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
             lock (_streamLock)
             {
                 result = _stream.Read(buffer, offset, count);
-                if (_stream.Position >= _stream.Length)
+                if (_stream.Position >= _stream.Length && !_baseStreamEnded)
                 {
                     _blockReadEvent.Reset();
                 }
@@ -154,6 +166,10 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
                 {
                     _blockReadEvent.Set();
                 }
+            }
+            if (result == 0 && _baseStreamError != null)
+            {
+                throw new IOException(_baseStreamError.Message, _baseStreamError);
             }
             return result;
         }
