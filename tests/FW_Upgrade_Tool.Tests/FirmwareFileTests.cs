@@ -27,6 +27,20 @@ namespace FW_Upgrade_Tool.Tests
         }
 
         [Fact]
+        public void AnEntryWithABlankVersionLineIsSkippedAndTheEntriesAfterItAreRead()
+        {
+            var package = new FirmwareFile(FwpPackage.Write(Path.GetTempPath(), "4657504B", "ALIAS_TEST", "1.00", "ABC",
+                ("DL_A.ABC", "\nVER\t1.0\n"),
+                ("DL_B.ABC", "VER\t1.0\n \n"),
+                ("DL_H1.ABC", "VER\t1.0\nVER_H1\tABC_H1XX.C02.010\n"),
+                ("CC_SKIP.ON", "")));
+
+            Assert.Equal(new[] { "DL_A.ABC", "DL_B.ABC", "DL_H1.ABC", "CC_SKIP.ON" }, package.DecryptedFiles.Select(f => f.Key));
+            Assert.Equal(new[] { "ABC_H1XX.C02.010" }, package.PackageFwList.Select(f => f.Version));
+            Assert.True(package.SkipCompatibleCheck);
+        }
+
+        [Fact]
         public void AFileWithAnotherMagicNumberGivesNoFiles()
         {
             var package = new FirmwareFile(WritePackage("4657504C"));

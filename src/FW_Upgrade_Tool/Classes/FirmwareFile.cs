@@ -312,7 +312,7 @@ namespace FW_Upgrade_Tool.Classes
                                             if (lineCount == 0)
                                             {
                                                 // all the VER lines are sequenced and starting a line with "VER".
-                                                if (words.ElementAtOrDefault(0).Equals("VER"))
+                                                if ("VER".Equals(words.ElementAtOrDefault(0)))
                                                 {
                                                     // pointer moves down in this particular file ...
                                                 }
@@ -324,7 +324,7 @@ namespace FW_Upgrade_Tool.Classes
                                             else if (lineCount == 1)
                                             {
                                                 // The first VER line is followed by a VER_<type> line with the version.
-                                                if (!words.ElementAtOrDefault(0).StartsWith("VER_"))
+                                                if (words.ElementAtOrDefault(0)?.StartsWith("VER_") != true)
                                                 {
                                                     break;
                                                 }
