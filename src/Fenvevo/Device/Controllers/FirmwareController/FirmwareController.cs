@@ -172,12 +172,11 @@ namespace Fenvevo.Device.Controllers.FirmwareController
         public event ProgressEventHandler ProgressReport;
 
         /// <summary>
-        /// ProgressReport is invoked without a null check, so a handler must be attached before
-        /// Upgrade starts any target.
+        /// ProgressReport is raised only when a handler is attached.
         /// </summary>
         private void upgrader_ProgressReport(Firmware firmware, UpgradeTarget target, UpgradeProgress progress)
         {
-            ProgressReport(firmware, target, progress);
+            if (ProgressReport != null) ProgressReport(firmware, target, progress);
         }
 
         /// <summary>
@@ -185,7 +184,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController
         /// </summary>
         private void upgrader_FinishReport(Firmware firmware, UpgradeTarget target, UpgradeResult result)
         {
-            FinishReport(firmware, target, result);
+            if (FinishReport != null) FinishReport(firmware, target, result);
             // remove that upgrader
             upgraders.Remove(target);
         }

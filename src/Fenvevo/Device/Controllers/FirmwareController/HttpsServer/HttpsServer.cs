@@ -26,7 +26,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
         private static readonly ILog log = LogManager.GetLogger("fenvevo.log." + typeof(HttpsServer).ToString());
 
         public bool IsDownloaded = false;
-        public static UpgradeTarget targetlcl = TelbeliaFirmwareUpgrader.targetglbl;
+        public static UpgradeTarget targetlcl => TelbeliaFirmwareUpgrader.targetglbl;
 
 
         private List<KeyValuePair<string, byte[]>> _localDecryptedFiles = null;
@@ -200,7 +200,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
                                     UnicastIPAddressInformationCollection unicastAddresses = adapterProperties.UnicastAddresses;
                                     foreach (var addr in unicastAddresses)
                                     {
-                                        if (addr.Address.AddressFamily == AddressFamily.InterNetwork) { return addr.Address; }
+                                        if (addr.Address.AddressFamily == AddressFamily.InterNetworkV6) { return addr.Address; }
                                     }
                                 }
                             }
@@ -237,7 +237,8 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
         public void Run(IAsyncResult ar)
         {
             TcpListener tcpListener = (TcpListener)ar.AsyncState;
-            if (tcpListener == null) return;
+            // Stopping the server ends its pending accept, which brings no client.
+            if (tcpListener == null || shutdown) return;
 
             using (TcpClient client = tcpListener.EndAcceptTcpClient(ar)) //могут возникать Exceptions
             {
@@ -263,7 +264,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
 
                     string targetAddress = targetlcl.Address;
                     IPEndPoint rep = client.Client.RemoteEndPoint as IPEndPoint;
-                    bool isTargetClient = rep != null && targetAddress.Equals(rep.Address.MapToIPv4().ToString());
+                    bool isTargetClient = rep != null && targetAddress.Equals((rep.Address.IsIPv4MappedToIPv6 ? rep.Address.MapToIPv4() : rep.Address).ToString());
 
                     HttpRequestMessage Request = isTargetClient ? ProcessIncRequest(stream) : null;
                     

@@ -122,6 +122,10 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
                 if (server != null)
                 {
                     server.Shutdown();
+                    // The listener goes with the server that it feeds, so the next StartServer
+                    // creates both again on a free port.
+                    _listener.Stop();
+                    _listener = null;
                 }
                 server = null;
             }

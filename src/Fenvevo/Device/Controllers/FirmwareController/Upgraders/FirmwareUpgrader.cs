@@ -63,7 +63,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders {
             FirmwareUpgrader upgrader = null;
             // Delegates for a firmware with a type; modelName is not used.
             if (firmware != null && firmware.Type != null) {
-                upgrader = FirmwareUpgrader.Create(firmware, false);
+                upgrader = FirmwareUpgrader.Create(firmware, forceIPv4);
             }
             return upgrader;
         }

@@ -113,6 +113,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders
                 }
                 catch (UnauthorizedAccessException ex)
                 {
+                    serverAgent.StopServer();
                     WriteLog(target, StringResources.UpgradeFailed + StringResources.Reason + ex.Message);
                     return this.Finish(target, StringResources.UnknownErr, 1, UpgradeResult.FailureReasonType.ServerAccessDenied);
                 }
@@ -123,6 +124,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders
                 }
                 catch (SocketException ex)
                 {
+                    serverAgent.StopServer();
                     WriteLog(target, StringResources.UpgradeFailed + StringResources.Reason + ex.Message);
                     return this.Finish(target, StringResources.UnknownErr, 1, UpgradeResult.FailureReasonType.BuildServerFailed);
                 }
