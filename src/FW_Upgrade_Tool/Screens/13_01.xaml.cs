@@ -110,8 +110,9 @@ namespace FW_Upgrade_Tool.Screens
             {
                 bool snmpOk = false;
                 List<string> results = null;
-                // Polls every 500 ms until the SNMP walk returns any version, with no limit on
-                // attempts.
+                // Polls every 500 ms until the SNMP walk returns any version, for at most 30
+                // minutes; a printer that never answers ends with the timeout message below.
+                DateTime deadline = DateTime.UtcNow.AddMinutes(30);
                 do
                 {
                     await Task.Delay(500);
@@ -120,14 +121,14 @@ namespace FW_Upgrade_Tool.Screens
                     {
                         snmpOk = true;
                     }
-                } while (!snmpOk);
+                } while (!snmpOk && DateTime.UtcNow < deadline);
                 // Read before StopServer so the download flag is captured before the server shuts
                 // down.
                 bool isDownloaded = result.serveragent.IsDownloaded;
                 result.serveragent.StopServer();
                 if (isDownloaded)
                 {
-                    if (results != null)
+                    if (snmpOk)
                     {
                         // Each entry of discrepancies is a version that did not match; any entry
                         // fails the install.
@@ -154,6 +155,7 @@ namespace FW_Upgrade_Tool.Screens
             }
             else
             {
+                result.serveragent.StopServer();
                 ExitWithErrorMessage(Cultures.Resources.MSG_S1303_P1_1);
             }
         }
