@@ -115,10 +115,9 @@ namespace FW_Upgrade_Tool
 
         private void UpdateFlowDirection()
         {
-           // Only neutral "ar" and "he" match; a specific culture name such as one with a region
-           // suffix stays left to right.
+           // The language decides, so a culture name with a region suffix flows the same way.
            var rtlLanguages = new List<string> { "ar", "he" };
-            if (rtlLanguages.Contains(Cultures.Resources.Culture.Name))
+            if (rtlLanguages.Contains(Cultures.Resources.Culture.TwoLetterISOLanguageName))
             {
                 this.FlowDirection = FlowDirection.RightToLeft;
                 // The licence document keeps left-to-right flow even when the window is mirrored.

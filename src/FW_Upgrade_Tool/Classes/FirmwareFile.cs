@@ -373,6 +373,9 @@ namespace FW_Upgrade_Tool.Classes
                     }
                     catch (Exception)
                     {
+                        // A package that fails part way counts as one that does not decrypt, so
+                        // the caller shows its error instead of using part of it.
+                        DecryptedFiles.Clear();
                     }
                 }
             }

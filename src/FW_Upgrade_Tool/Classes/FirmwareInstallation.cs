@@ -871,7 +871,7 @@ namespace FW_Upgrade_Tool.Classes
         public static async Task<bool> GetFwInstallationStatus(IPAddress IpAddr, long prevSysUptime)
         {
             bool isRunning = false;
-            Ping pingSender = new Ping();
+            using Ping pingSender = new Ping();
             
             try // L·ªói printer timeout
             {

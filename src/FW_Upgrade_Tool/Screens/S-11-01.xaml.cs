@@ -85,7 +85,7 @@ namespace FW_Upgrade_Tool.Screens
                 await System.Threading.Tasks.Task.Run(
                     () => { CurrentInstance.CheckSpecificIpAddressOrHostname(hostname); });
 
-                System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+                System.Windows.Input.Mouse.OverrideCursor = null;
                 NextBtn.IsEnabled = true;
                 // A null TargetPrinter after the check means the address did not give a usable
                 // printer.

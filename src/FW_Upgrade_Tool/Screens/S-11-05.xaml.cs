@@ -77,7 +77,7 @@ namespace FW_Upgrade_Tool.Screens
                 // navigation.
                 CancellationTokenSource.Dispose();
                 CancellationTokenSource = null;
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
                 SearchBtn.IsEnabled = true;
             }
         }
