@@ -30,7 +30,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
 
         /// <summary>
         /// Pack = 1 keeps the native layout byte-exact when marshalled for GetBestInterfaceEx;
-        /// sa_data must hold exactly 16 address bytes.
+        /// sa_data must hold exactly 16 address bytes, and the scope id follows them.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public struct SOCKADDRIPV6
@@ -38,6 +38,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
             public Int64 sa_family;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
             public byte[] sa_data;
+            public UInt32 sa_scope_id;
         };
         [DllImport("iphlpapi.dll", SetLastError = true)]
         private static extern int GetBestInterface(uint DestAddr, out int BestIfIndex);
@@ -60,7 +61,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
         }
 
         /// <summary>
-        /// Returns the listener's Connected flag, not whether it is bound or accepting.
+        /// Reports whether the listener is bound; Init binds and listens in one step.
         /// </summary>
         public bool Ping()
         {
@@ -69,7 +70,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
                 return false;
             }
 
-            return listener.Connected;
+            return listener.IsBound;
         }
 
         /// <summary>
@@ -245,6 +246,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
                         // 23 is AF_INET6 on Windows.
                         sock6.sa_family = 23; /*AF_INET6*/
                         sock6.sa_data = destination.GetAddressBytes();
+                        sock6.sa_scope_id = (uint)destination.ScopeId;
 
                         IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(SOCKADDRIPV6)));
                         // The buffer is freed right after the call, so ptr must not be used later.
@@ -452,10 +454,9 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
                         message += "No firmwares available.";
                     }
 
-                    // Content-Length counts only message characters; the trailing CRLFs are sent
-                    // in addition.
+                    // Content-Length counts the message and the two CRLFs sent after it.
                     result = System.Text.Encoding.ASCII.GetBytes(string.Format("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: {0}\r\n\r\n{1}\r\n\r\n",
-                        message.Length, message));
+                        message.Length + 4, message));
                 }
                 else
                 {
@@ -488,7 +489,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
                         string message = string.Format("Firmware update file '{0}' not found.", firmware);
                         Log(message);
                         result = System.Text.Encoding.ASCII.GetBytes(string.Format("HTTP/1.1 404 ERROR\r\nContent-Type: text/html\r\nContent-Length: {0}\r\n\r\n{1}\r\n\r\n",
-                        message.Length, message));
+                        message.Length + 4, message));
                     }
                 }
             }
@@ -538,8 +539,8 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
             }
 
             header = message.Substring(0, headerEnd);
-            // read then counts only the body bytes seen in the first chunk.
-            read = read - (headerEnd + 4);
+            // read then counts the body bytes received together with the headers.
+            read = message.Length - (headerEnd + 4);
             
             
             int ContentLength = message.IndexOf(ContentLengthHeader); //get content length value

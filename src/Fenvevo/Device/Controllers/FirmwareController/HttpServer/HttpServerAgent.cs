@@ -104,7 +104,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
         {
             string baseString = GetServerRepositoryPath();
 
-            if (baseString != null && file.StartsWith(baseString))
+            if (baseString != null && file.StartsWith(baseString.TrimEnd('\\') + "\\"))
             {
                 string directoryPath = file.Substring(baseString.Length);
                 directoryPath = directoryPath.Substring(0, directoryPath.LastIndexOf("\\"));

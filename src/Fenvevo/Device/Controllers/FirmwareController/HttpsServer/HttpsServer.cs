@@ -67,6 +67,8 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
 
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
             public byte[] sa_data;
+
+            public UInt32 sa_scope_id;
         }
 
 
@@ -126,6 +128,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
                         t1 = new SOCKADDRIPV6();
                         t1.sa_family = 23; /*AF_INET6=23*/
                         t1.sa_data = destination.GetAddressBytes();
+                        t1.sa_scope_id = (uint)destination.ScopeId;
                         IntPtr t2 = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(SOCKADDRIPV6)));
                         Marshal.StructureToPtr(t1, t2, true);
                         result = GetBestInterfaceEx(t2, out interfaceIndex);
@@ -573,7 +576,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
                         messageStream.Position = 0;
                         response.Content = new StreamContent(messageStream);
                         response.Content.Headers.Add("Content-Type", "text/html");
-                        response.Content.Headers.Add("Content-Length", message.Length.ToString());
+                        response.Content.Headers.Add("Content-Length", (message + HeaderEndKeyword).Length.ToString());
                     }
                     ProcessOutResponse(stream, response);
                 }

@@ -185,6 +185,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders
 
                 // Stops the HTTPS agent that served the files.
                 serverAgent.StopServer();
+                FirmwareController.isInit = false;
 
                 return this.Finish(target, strErrMsg, 1);
             }
