@@ -84,7 +84,7 @@ namespace FW_Upgrade_Tool.Tests
             agent.StopServer();
 
             Assert.EndsWith("Content-Length: 8\r\n\r\nfirmware", response);
-            // Nothing holds the file open any more.
+            // Nothing holds the file open any more: Linux lists the process's open files in /proc.
             Assert.DoesNotContain(file, Directory.GetFiles("/proc/self/fd").Select(fd => new FileInfo(fd).LinkTarget));
             // Run closes the listening socket once it sees the shutdown, so the port binds again.
             var again = new TcpListener(IPAddress.Loopback, port);
