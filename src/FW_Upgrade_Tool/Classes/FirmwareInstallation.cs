@@ -244,8 +244,12 @@ namespace FW_Upgrade_Tool.Classes
             }
             uint startValue = IPAddressToUInt32(startIp);
             uint endValue = IPAddressToUInt32(endIp);
-            // Inclusive count of addresses. If endIp is lower than startIp, the unsigned
-            // subtraction wraps and the range becomes huge.
+            // A range that ends below its start holds no address, so nothing is searched.
+            if (endValue < startValue)
+            {
+                return;
+            }
+            // Inclusive count of addresses.
             uint ipRange = endValue - startValue + 1;
 
             // At most 256 workers. Each worker gets a block of ceil(range/workers) consecutive
