@@ -11,7 +11,7 @@ using FW_Upgrade_Tool.Resources;
 namespace FW_Upgrade_Tool.Screens
 {
     /// <summary>
-    /// Interaction logic for FirmwareInstallation.xaml
+    /// Interaction logic for S_13_01.xaml
     /// </summary>
     public partial class S_13_01 : Window
     {

@@ -8,7 +8,7 @@ using FW_Upgrade_Tool.Classes;
 namespace FW_Upgrade_Tool.Screens
 {
     /// <summary>
-    /// 12_01.xaml 的互動邏輯
+    /// S_12_01.xaml 的互動邏輯
     /// </summary>
     public partial class S_12_01 : UserControl
     {

@@ -8,7 +8,7 @@ using FW_Upgrade_Tool.Classes;
 namespace FW_Upgrade_Tool.Screens
 {
     /// <summary>
-    /// 11_06.xaml 的互動邏輯
+    /// S_11_06.xaml 的互動邏輯
     /// </summary>
     public partial class S_11_06 : UserControl
     {

@@ -5,7 +5,7 @@ using FW_Upgrade_Tool.Classes;
 namespace FW_Upgrade_Tool.Screens
 {
     /// <summary>
-    /// S_12_04_AuthFailed.xaml 的互動邏輯
+    /// S_12_04.xaml 的互動邏輯
     /// </summary>
     public partial class S_12_04 : Window
     {
