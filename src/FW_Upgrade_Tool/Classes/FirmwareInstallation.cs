@@ -727,7 +727,7 @@ namespace FW_Upgrade_Tool.Classes
 
         public static uint IPAddressToUInt32(IPAddress address)
         {
-            return ((uint)address.GetAddressBytes()[0] << 24) | ((uint)address.GetAddressBytes()[1] << 16) | ((uint)address.GetAddressBytes()[2] << 8) | (uint)address.GetAddressBytes()[3];
+            return ((uint)address.GetAddressBytes()[0] << 24) | ((uint)address.GetAddressBytes()[1] << 16) | ((uint)address.GetAddressBytes()[2] << 8) | address.GetAddressBytes()[3];
         }
 
         public static IPAddress UInt32ToIPAddress(uint address)
@@ -757,9 +757,9 @@ namespace FW_Upgrade_Tool.Classes
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, encryptor, CryptoStreamMode.Write))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                     {
-                        using (StreamWriter streamWriter = new StreamWriter((Stream)cryptoStream))
+                        using (StreamWriter streamWriter = new StreamWriter(cryptoStream))
                         {
                             streamWriter.Write(plainText);
                         }
@@ -787,9 +787,9 @@ namespace FW_Upgrade_Tool.Classes
 
                 using (MemoryStream memoryStream = new MemoryStream(buffer))
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, decryptor, CryptoStreamMode.Read))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                     {
-                        using (StreamReader streamReader = new StreamReader((Stream)cryptoStream))
+                        using (StreamReader streamReader = new StreamReader(cryptoStream))
                         {
                             return streamReader.ReadToEnd();
                         }
@@ -804,7 +804,7 @@ namespace FW_Upgrade_Tool.Classes
             if (!IPAddress.TryParse(IpAddress, out result)) return false;
 
             uint checkIp = IPAddressToUInt32(result);
-            if (checkIp == (uint)0 || checkIp == uint.MaxValue)
+            if (checkIp == 0 || checkIp == uint.MaxValue)
             {
                 return false;
             }
@@ -1015,7 +1015,7 @@ namespace FW_Upgrade_Tool.Classes
             {
                 // Success is defined as the communicator constructor not throwing; the object
                 // itself is discarded.
-                var temp = new SoapFirmwareUpdateCommunicator(CurrentInstance.soapParams);
+                new SoapFirmwareUpdateCommunicator(CurrentInstance.soapParams);
                 CheckN = true;
             }
             catch

@@ -110,7 +110,7 @@ namespace FW_Upgrade_Tool.Screens
             {
                 // The password is read from the PasswordBox only after the dialog has closed with
                 // a true result.
-                bool isAuthenticated = FirmwareInstallation.PrinterAuthentication(loginScrn.S1203_P1.Text, loginScrn.S1203_P2.Password.ToString(), CurrentInstance);
+                bool isAuthenticated = FirmwareInstallation.PrinterAuthentication(loginScrn.S1203_P1.Text, loginScrn.S1203_P2.Password, CurrentInstance);
 
                 if (isAuthenticated)
                 {

@@ -151,18 +151,16 @@ namespace Fenvevo.Device.Controllers.FirmwareController
                 int index = text.IndexOf(keyword);
                 if (index >= 0)
                 {
-                    string str1 = text.Substring((index + keyword.Length));
-                    string str2 = str1.Trim();
-                    str2.Substring(0, 6);
+                    string afterKeyword = text.Substring(index + keyword.Length).Trim();
                     // The version is the first 16 characters after the keyword, after leading
                     // whitespace is trimmed. Fewer than 16 remaining characters throws
                     // ArgumentOutOfRangeException.
-                    string strMain = ((str2).Substring(0, 16)).Trim();
+                    string versionText = afterKeyword.Substring(0, 16).Trim();
 
                     string category = models.GetCategoryByKeyword(keyword);
 
                     // add info
-                    info.version = (info.version.Length > 0 ? info.version + ":" : "") + strMain;
+                    info.version = (info.version.Length > 0 ? info.version + ":" : "") + versionText;
                     info.category = (info.category.Length > 0 ? info.category + ":" : "") + category;
                 }
             }

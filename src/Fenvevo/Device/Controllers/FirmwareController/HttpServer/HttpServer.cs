@@ -82,7 +82,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
             {
                 return null;
             }
-            string ip = IPAddress.Parse(((IPEndPoint)listener.LocalEndPoint).Address.ToString()).ToString();
+            string ip = ((IPEndPoint)listener.LocalEndPoint).Address.ToString();
             if(ip.Contains("%"))
             {
                 ip = ip.Substring(0, ip.LastIndexOf("%"));

@@ -500,7 +500,6 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
         {
             string requestBuffer = remained;
             byte[] appendBuffer = new byte[BufferSize];
-            String targetAddress = TelbeliaFirmwareUpgrader.targetglbl.Address;
             int lineEnd = requestBuffer.IndexOf(NewLine);
             while (lineEnd < 0)
             {
@@ -520,8 +519,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
         // форматирование раскодированной версии файла для передачи
         private static void ProcessOutResponse(Stream stream, HttpResponseMessage response)
         {
-            string statusLine = string.Empty;
-            statusLine = $"HTTP/{response.Version} {(int)response.StatusCode} {response.StatusCode}";
+            string statusLine = $"HTTP/{response.Version} {(int)response.StatusCode} {response.StatusCode}";
             WriteLine(stream, statusLine);
             foreach (var header in response.Headers)
             {

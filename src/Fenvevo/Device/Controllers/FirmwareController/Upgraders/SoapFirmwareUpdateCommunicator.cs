@@ -70,10 +70,10 @@ public sealed class SoapFirmwareUpdateCommunicator
 		{
 			var serviceInformationRequest = new get_service_informationRequest();
 			
-			var result = _firmwareUpdateService.get_service_information(serviceInformationRequest);
+			_firmwareUpdateService.get_service_information(serviceInformationRequest);
             return true;
 		}
-        catch (Exception exception)
+        catch (Exception)
         {
             return false;
 		}
