@@ -69,8 +69,8 @@ namespace FW_Upgrade_Tool.Screens
             // printer restarted afterwards.
             long prevSysupTime = FirmwareInstallation.GetCurrentSysupTime(CurrentInstance.TargetPrinter.IP);
             UpgradeResult result = await firmwareController.SendUpgradeRequest();
-            // Result 0 means the request succeeded; the later checks only run in that case.
-            if (result.Result == 0)
+            // The later checks only run when the request succeeded.
+            if (result.Result == UpgradeResult.UPGRADE_SUCCESS)
             {
                 InstallProgressBar.Value = 75;
             }
@@ -101,7 +101,7 @@ namespace FW_Upgrade_Tool.Screens
 
             // A failed request has already closed the window, so the status checks below are
             // skipped.
-            if (result.Result != 0)
+            if (result.Result != UpgradeResult.UPGRADE_SUCCESS)
             {
                 return;
             }

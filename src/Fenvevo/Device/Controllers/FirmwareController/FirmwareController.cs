@@ -239,8 +239,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController
             if (fileInfo.FullName.Contains(".bix"))
             {
                 firmware.Version = "--------------";
-                // This literal matches FirmwareType.CardReader, and the two must stay the same.
-                firmware.Category = "Card reader";
+                firmware.Category = FirmwareType.CardReader;
                 
                 firmware.FirmwareFileInfo = fileInfo;
                 return firmware;

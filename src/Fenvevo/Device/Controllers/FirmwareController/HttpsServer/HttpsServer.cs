@@ -481,13 +481,13 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
         private static bool IsTlsClientHello(Stream stream)
         {
             bool result = false;
-            byte[] prefix = new byte[5];
+            byte[] prefix = new byte[TlsHeaderSize];
             stream.Read(prefix, 0, prefix.Length);
-            if (prefix[0] == 22)
+            if (prefix[0] == TlsHandshakeType)
             {
                 byte[] tlsHelloType = new byte[1];
                 stream.Read(tlsHelloType, 0, tlsHelloType.Length);
-                if (tlsHelloType[0] == 1)
+                if (tlsHelloType[0] == TlsClientHelloType)
                 {
                     result = true;
                 }

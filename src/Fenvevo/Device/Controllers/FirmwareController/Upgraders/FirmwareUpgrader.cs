@@ -139,16 +139,16 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders {
         }
 
         protected void WriteLog(UpgradeTarget target, string message) {
-            this.WriteLog(target, message, true, -1);
+            this.WriteLog(target, message, true, UpgradeProgress.PERCANTAGE_NO_CHANGE);
         }
 
         protected void WriteLog(UpgradeTarget target, string message, bool raiseEvent) {
-            this.WriteLog(target, message, raiseEvent, -1);
+            this.WriteLog(target, message, raiseEvent, UpgradeProgress.PERCANTAGE_NO_CHANGE);
         }
 
         /// <summary>
         /// Always logs; the progress event is raised only when raiseEvent is true. A percentage of
-        /// -1 means no value.
+        /// UpgradeProgress.PERCANTAGE_NO_CHANGE means no value.
         /// </summary>
         protected void WriteLog(UpgradeTarget target, string message, bool raiseEvent, int percentage) {
             log.Info(this.GetType().Name + ": " + target.ModelName + "(" + target.Address + "): " + message);
@@ -183,7 +183,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders {
             }
 
             string resultMessage = this.GetType().Name 
-                + " " + (resultCode == 0 ? StringResources.Succeeded : StringResources.Failed)
+                + " " + (resultCode == UpgradeResult.UPGRADE_SUCCESS ? StringResources.Succeeded : StringResources.Failed)
                 + StringResources.Reason + message;
             
             // raiseEvent is false here because completion is reported by FinishReport, not

@@ -115,18 +115,18 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders
                 {
                     serverAgent.StopServer();
                     WriteLog(target, StringResources.UpgradeFailed + StringResources.Reason + ex.Message);
-                    return this.Finish(target, StringResources.UnknownErr, 1, UpgradeResult.FailureReasonType.ServerAccessDenied);
+                    return this.Finish(target, StringResources.UnknownErr, UpgradeResult.UPGRADE_FAIL, UpgradeResult.FailureReasonType.ServerAccessDenied);
                 }
                 catch (HttpServerException ex)
                 {
                     WriteLog(target, StringResources.UpgradeFailed + StringResources.Reason + ex.Message);
-                    return this.Finish(target, StringResources.UnknownErr, 1, UpgradeResult.FailureReasonType.Unknown);
+                    return this.Finish(target, StringResources.UnknownErr, UpgradeResult.UPGRADE_FAIL, UpgradeResult.FailureReasonType.Unknown);
                 }
                 catch (SocketException ex)
                 {
                     serverAgent.StopServer();
                     WriteLog(target, StringResources.UpgradeFailed + StringResources.Reason + ex.Message);
-                    return this.Finish(target, StringResources.UnknownErr, 1, UpgradeResult.FailureReasonType.BuildServerFailed);
+                    return this.Finish(target, StringResources.UnknownErr, UpgradeResult.UPGRADE_FAIL, UpgradeResult.FailureReasonType.BuildServerFailed);
                 }
                 var soapComm = new SoapFirmwareUpdateCommunicator(target.SoapParams);
                     // A printer that does not support the SOAP update is sent the TCP command
@@ -159,7 +159,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders
                 // reboot is cancelled.
                 if (ex.Message.Equals("30Mins Timeout"))
                 {
-                    return this.Finish(target, ex.Message, 1);
+                    return this.Finish(target, ex.Message, UpgradeResult.UPGRADE_FAIL);
                 }
                 else
                 {
@@ -167,11 +167,11 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders
                     // A 400 response from the printer is reported as an authentication failure.
                     if (incomingWebException != null && incomingWebException.Response.GetHttpStatusCode() == HttpStatusCode.BadRequest)
                     {
-                        return this.Finish(target, ex.Message, 1, UpgradeResult.FailureReasonType.AuthenticationFailed);
+                        return this.Finish(target, ex.Message, UpgradeResult.UPGRADE_FAIL, UpgradeResult.FailureReasonType.AuthenticationFailed);
                     }
                     else
                     {
-                        return this.Finish(target, ex.Message.Equals("FW Install Fail") ? StringResources.AuthenticationError : StringResources.UnknownErr, 1);
+                        return this.Finish(target, ex.Message.Equals("FW Install Fail") ? StringResources.AuthenticationError : StringResources.UnknownErr, UpgradeResult.UPGRADE_FAIL);
                     }
                 }
             }
@@ -187,14 +187,11 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders
                 serverAgent.StopServer();
                 FirmwareController.isInit = false;
 
-                return this.Finish(target, strErrMsg, 1);
+                return this.Finish(target, strErrMsg, UpgradeResult.UPGRADE_FAIL);
             }
             
-            UpgradeResult result = new UpgradeResult();
-            result.Result = 0;
-            result.Message = string.Empty;
             FirmwareController.isInit = false;
-            return this.Finish(target, result.Message, result.Result);
+            return this.Finish(target, string.Empty, UpgradeResult.UPGRADE_SUCCESS);
         }     
         /// <summary>
         /// Returns false when the printer rejects the request or reports a download error; throws
