@@ -157,14 +157,14 @@ namespace FW_Upgrade_Tool.Classes
             int position = 0;
 
             // Magic number check first ...
-            byte[] magicNbuffer = new byte[8];
+            byte[] magicNumberBuffer = new byte[8];
 
-            if (fileHeader.Length >= position + magicNbuffer.Length)
+            if (fileHeader.Length >= position + magicNumberBuffer.Length)
             {
-                Array.Copy(fileHeader, position, magicNbuffer, 0, magicNbuffer.Length);
-                position += magicNbuffer.Length;
+                Array.Copy(fileHeader, position, magicNumberBuffer, 0, magicNumberBuffer.Length);
+                position += magicNumberBuffer.Length;
 
-                if (!magicNbuffer.SequenceEqual(Encoding.Default.GetBytes(MagicNumber)))
+                if (!magicNumberBuffer.SequenceEqual(Encoding.Default.GetBytes(MagicNumber)))
                 {
                     return null;
                 }
@@ -288,9 +288,9 @@ namespace FW_Upgrade_Tool.Classes
                             {
                                 using (MemoryStream binaryContent = new MemoryStream())
                                 {
-                                    using (Stream entryStreamn = entry.Open())
+                                    using (Stream entryStream = entry.Open())
                                     {
-                                        entryStreamn.CopyTo(binaryContent);
+                                        entryStream.CopyTo(binaryContent);
                                     }
 
                                     DecryptedFiles.Add(new KeyValuePair<string, byte[]>(entry.Name, binaryContent.ToArray()));

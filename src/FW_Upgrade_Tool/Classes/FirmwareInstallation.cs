@@ -663,19 +663,19 @@ namespace FW_Upgrade_Tool.Classes
             {
                 SnmpTarget target = new SnmpTarget(GetSnmpParams(IpAddr).ToHashtable());
                 ISnmpAdaptor ia = AdaptorFactory.Instance.GetSnmpAdaptor();
-                SnmpData FirstData = ia.SendGetNext(target, OID);
-                string FirstOid = string.Empty;
+                SnmpData reply = ia.SendGetNext(target, OID);
+                string replyOid = string.Empty;
                 // The walk stops at the first OID outside the subtree, at an error, or at a null
                 // reply. Empty values are skipped but the walk continues past them.
-                while (FirstData != null && FirstData.OpStatus == SnmpData.OperationStatus.NoError && FirstData.GetOid(0).StartsWith(OID))
+                while (reply != null && reply.OpStatus == SnmpData.OperationStatus.NoError && reply.GetOid(0).StartsWith(OID))
                 {
-                    string result = FirstData.ToValue(0).ToString();
+                    string result = reply.ToValue(0).ToString();
                     if (!string.IsNullOrEmpty(result))
                     {
                         WalkResults.Add(result);
                     }
-                    FirstOid = FirstData.GetOid(0);
-                    FirstData = ia.SendGetNext(target, FirstOid);
+                    replyOid = reply.GetOid(0);
+                    reply = ia.SendGetNext(target, replyOid);
                 }
             }
             catch (Exception)
@@ -996,7 +996,7 @@ namespace FW_Upgrade_Tool.Classes
 
         public static bool PrinterAuthentication(string username, string password, FirmwareInstallation CurrentInstance)
         {
-            bool CheckN = false;
+            bool isAuthenticated = false;
             //kiem tra portID V·ªõi TCP / UDP
             CurrentInstance.soapParams = new SoapParams(CurrentInstance.TargetPrinter.IP.ToString(),
               true, true, 9091,
@@ -1016,14 +1016,14 @@ namespace FW_Upgrade_Tool.Classes
                 // Success is defined as the communicator constructor not throwing; the object
                 // itself is discarded.
                 new SoapFirmwareUpdateCommunicator(CurrentInstance.soapParams);
-                CheckN = true;
+                isAuthenticated = true;
             }
             catch
             {
                 loginretry++;
-                return CheckN;
+                return isAuthenticated;
             }
-            return CheckN;
+            return isAuthenticated;
         }
     }
 }

@@ -104,8 +104,7 @@ namespace FW_Upgrade_Tool.Classes
 
         /// <summary>
         /// Returns true when at least one public property of this type has no element of that name
-        /// anywhere in the document. The local named isValid actually holds that "something is
-        /// missing" result.
+        /// anywhere in the document.
         /// </summary>
         private bool SettingsFileIsInvalid(string filename)
         {
@@ -113,18 +112,18 @@ namespace FW_Upgrade_Tool.Classes
             XmlDocument docList = new XmlDocument();
             docList.Load(filename);
 
-            bool isValid = false;
+            bool isInvalid = false;
             foreach (var item in this.GetType().GetProperties())
             {
                 // The "//" prefix searches the whole document, so an element of the same name at
                 // any depth counts as present.
                 if (docList.SelectSingleNode("//" + item.Name) == null)
                 {
-                    isValid = true;
+                    isInvalid = true;
                 }
             }
 
-            return isValid;
+            return isInvalid;
         }
     }
 

@@ -78,7 +78,7 @@ namespace FW_Upgrade_Tool.Screens
             //Encryption Protocol
             S1102_P9.SelectedValue = currentSettings.SV010;
             S1102_P9.SelectionChanged += ComboBoxChanged;
-            //SNMP Timeout
+            //HTTPS Port
             S1102_P10.Text = currentSettings.SV011.ToString();
             S1102_P10.SelectionChanged += CallUpdatePage;
             UpdatePage();
@@ -87,7 +87,7 @@ namespace FW_Upgrade_Tool.Screens
         {
             UserSettings currentSettings = CurrentInstance.CurrentSettings;
             // With v1/v2c selected only the version and community string are compared; with v3
-            // only the v3 fields are. The timeout is compared either way, so changing it alone
+            // only the v3 fields are. The HTTPS port is compared either way, so changing it alone
             // enables Apply.
             return (v1v2c.IsChecked.Value ? !(currentSettings.SV002.Equals("v1v2c") && S1102_P2.Text.Equals(currentSettings.SV003)) : !(currentSettings.SV002.Equals("v3") && S1102_P3.Text.Equals(currentSettings.SV004) && S1102_P4.IsChecked.Value.Equals(currentSettings.SV005.Value) && S1102_P5.Password.Equals(FirmwareInstallation.AesDecryptString(VariableResources.SECRET_KEY, currentSettings.SV006)) && S1102_P6.SelectedValue.ToString().Equals(currentSettings.SV007) && S1102_P7.IsChecked.Value.Equals(currentSettings.SV008.Value) && S1102_P8.Password.Equals(FirmwareInstallation.AesDecryptString(VariableResources.SECRET_KEY, currentSettings.SV009)) && S1102_P9.SelectedValue.ToString().Equals(currentSettings.SV010))) || !S1102_P10.Text.Equals(currentSettings.SV011.ToString());
         }
@@ -114,10 +114,10 @@ namespace FW_Upgrade_Tool.Screens
                 CurrentInstance.CurrentSettings.SV009 = FirmwareInstallation.AesEncryptString(VariableResources.SECRET_KEY, S1102_P8.Password);
                 CurrentInstance.CurrentSettings.SV010 = S1102_P9.SelectedValue.ToString();
             }
-            // A timeout that does not parse leaves the stored value unchanged.
-            if (int.TryParse(S1102_P10.Text, out int snmpTimeout))
+            // A port that does not parse leaves the stored value unchanged.
+            if (int.TryParse(S1102_P10.Text, out int httpsPort))
             {
-                CurrentInstance.CurrentSettings.SV011 = snmpTimeout;
+                CurrentInstance.CurrentSettings.SV011 = httpsPort;
             }
             // The file is saved before switching to the device selection screen.
             CurrentInstance.CurrentSettings.SaveToFile(Application.Current.Properties["SettingsFilepath"] as string);
@@ -145,9 +145,9 @@ namespace FW_Upgrade_Tool.Screens
             S1102_P7.IsEnabled = v3.IsChecked.Value && S1102_P4.IsChecked.Value;
             S1102_P8.IsEnabled = v3.IsChecked.Value && S1102_P4.IsChecked.Value && S1102_P7.IsChecked.Value;
             S1102_P9.IsEnabled = v3.IsChecked.Value && S1102_P4.IsChecked.Value && S1102_P7.IsChecked.Value;
-            // Runs before the timeout is clamped below, so the comparison sees the text as typed.
+            // Runs before the port is clamped below, so the comparison sees the text as typed.
             ApplyBtn.IsEnabled = IsSettingsChanged();
-            // Clamps the timeout to 1..65535, and anything that does not parse becomes "1".
+            // Clamps the port to 1..65535, and anything that does not parse becomes "1".
             // Example: "0" becomes "1" and "70000" becomes "65535". Rewriting Text raises
             // SelectionChanged again, which calls UpdatePage once more; the second pass finds the
             // value already in range.

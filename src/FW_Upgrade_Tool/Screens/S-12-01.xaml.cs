@@ -105,8 +105,8 @@ namespace FW_Upgrade_Tool.Screens
             {
                 Owner = ParentWindow
             };
-            bool? isLogin = loginScrn.ShowDialog();
-            if (isLogin == true)
+            bool? dialogResult = loginScrn.ShowDialog();
+            if (dialogResult == true)
             {
                 // The password is read from the PasswordBox only after the dialog has closed with
                 // a true result.
@@ -120,8 +120,8 @@ namespace FW_Upgrade_Tool.Screens
                     };
                     // True only when ExitInsBtn is pressed, which becomes possible when progress
                     // reaches 100.
-                    isLogin = installationScrn.ShowDialog();
-                    if (isLogin == true)
+                    dialogResult = installationScrn.ShowDialog();
+                    if (dialogResult == true)
                     {
                         // A finished install ends the application instead of returning to the
                         // wizard.
@@ -138,8 +138,8 @@ namespace FW_Upgrade_Tool.Screens
                             {
                                 Owner = ParentWindow
                             };
-                            isLogin = retryScrn.ShowDialog();
-                            if (isLogin == true)
+                            dialogResult = retryScrn.ShowDialog();
+                            if (dialogResult == true)
                             {
                                 // Retry calls this method again, so every retry adds one level of
                                 // recursion until the user stops or succeeds.
@@ -152,8 +152,8 @@ namespace FW_Upgrade_Tool.Screens
                             {
                                 Owner = ParentWindow
                             };
-                            isLogin = firmwareExceptionScreen.ShowDialog();
-                            if (isLogin == true)
+                            dialogResult = firmwareExceptionScreen.ShowDialog();
+                            if (dialogResult == true)
                             {
                                 System.Windows.Application.Current.Shutdown();
                             }
@@ -167,8 +167,8 @@ namespace FW_Upgrade_Tool.Screens
                     {
                         Owner = ParentWindow
                     };
-                    isLogin = retryScrn.ShowDialog();
-                    if (isLogin == true)
+                    dialogResult = retryScrn.ShowDialog();
+                    if (dialogResult == true)
                     {
                         ShowLoginScreen();
                     }
