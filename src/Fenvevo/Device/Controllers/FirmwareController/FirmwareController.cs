@@ -274,10 +274,10 @@ namespace Fenvevo.Device.Controllers.FirmwareController
 
             param.Timeout = 2000; //2s
             param.Retry = 1;
-            List<string> result3 = (FirmwareInstallation.SnmpWalk(IPAddress.Parse(target.Address), VariableResources.SNMP_OID_FUNC));
+            List<string> funcResults = FirmwareInstallation.SnmpWalk(IPAddress.Parse(target.Address), VariableResources.SNMP_OID_FUNC);
             // Any value returned for the function OID marks the device as MFP. No answer keeps
             // Printer.
-            if (result3 != null && result3.Count > 0)
+            if (funcResults != null && funcResults.Count > 0)
             {
                 info.Func = Firmware.FIRMWARE_FUNC_MFP;
             }
@@ -288,8 +288,8 @@ namespace Fenvevo.Device.Controllers.FirmwareController
 
             param.Timeout = 2000; //2s
             param.Retry = 1; //try count 2
-            List<string> result = (FirmwareInstallation.SnmpWalk(IPAddress.Parse(target.Address), VariableResources.SNMP_OID_MEMORY_DEVICES));
-            foreach (string item in result)
+            List<string> memoryDeviceResults = FirmwareInstallation.SnmpWalk(IPAddress.Parse(target.Address), VariableResources.SNMP_OID_MEMORY_DEVICES);
+            foreach (string item in memoryDeviceResults)
             {
                 if (item.Equals("7") || item.Equals("10"))
                 {
@@ -307,10 +307,10 @@ namespace Fenvevo.Device.Controllers.FirmwareController
             }
 
             //Judgment of http(s)
-            List<string> result2 = (FirmwareInstallation.SnmpWalk(IPAddress.Parse(target.Address), VariableResources.SNMP_OID_PROTOCOL));
+            List<string> protocolResults = FirmwareInstallation.SnmpWalk(IPAddress.Parse(target.Address), VariableResources.SNMP_OID_PROTOCOL);
             // Any answer for the protocol OID switches the protocol to HTTPS. Otherwise it stays
             // HTTP.
-            if (result2 != null && result2.Count > 0)
+            if (protocolResults != null && protocolResults.Count > 0)
             {
                 info.Protocol = Firmware.FIRMWARE_PRTCL_HTTPS;
             }

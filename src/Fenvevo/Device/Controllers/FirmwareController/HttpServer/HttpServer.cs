@@ -523,9 +523,9 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
             {
                 Log("Header end not found. Reading one more time...");
 
-                int read1 = s.Receive(buffer);
+                int readAgain = s.Receive(buffer);
 
-                message = message + System.Text.Encoding.ASCII.GetString(buffer, 0, read1);
+                message = message + System.Text.Encoding.ASCII.GetString(buffer, 0, readAgain);
                 headerEnd = message.IndexOf("\r\n\r\n");
                 Log("Message is [" + message + "]");
                 // After about ten extra reads without a header end, a terminator is appended so
@@ -543,10 +543,10 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpServer
             read = message.Length - (headerEnd + 4);
             
             
-            int ContentLength = message.IndexOf(ContentLengthHeader); //get content length value
-            int start = ContentLength + ContentLengthHeader.Length;
+            int contentLengthIndex = message.IndexOf(ContentLengthHeader); //get content length value
+            int start = contentLengthIndex + ContentLengthHeader.Length;
 
-            if (ContentLength != -1)
+            if (contentLengthIndex != -1)
             {
                 // The parsed length includes the trailing '\r', which int.Parse treats as
                 // whitespace.

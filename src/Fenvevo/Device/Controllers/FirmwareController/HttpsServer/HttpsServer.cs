@@ -26,7 +26,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
         private static readonly ILog log = LogManager.GetLogger("fenvevo.log." + typeof(HttpsServer).ToString());
 
         public bool IsDownloaded = false;
-        public static UpgradeTarget targetlcl => TelbeliaFirmwareUpgrader.targetglbl;
+        public static UpgradeTarget currentTarget => TelbeliaFirmwareUpgrader.currentTarget;
 
 
         private List<KeyValuePair<string, byte[]>> _localDecryptedFiles = null;
@@ -124,15 +124,15 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
                         result = GetBestInterface(BitConverter.ToUInt32(destination.GetAddressBytes(), 0), out interfaceIndex);
                         break;
                     case AddressFamily.InterNetworkV6:
-                        SOCKADDRIPV6 t1;
-                        t1 = new SOCKADDRIPV6();
-                        t1.sa_family = 23; /*AF_INET6=23*/
-                        t1.sa_data = destination.GetAddressBytes();
-                        t1.sa_scope_id = (uint)destination.ScopeId;
-                        IntPtr t2 = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(SOCKADDRIPV6)));
-                        Marshal.StructureToPtr(t1, t2, true);
-                        result = GetBestInterfaceEx(t2, out interfaceIndex);
-                        Marshal.FreeHGlobal(t2);
+                        SOCKADDRIPV6 sock6;
+                        sock6 = new SOCKADDRIPV6();
+                        sock6.sa_family = 23; /*AF_INET6=23*/
+                        sock6.sa_data = destination.GetAddressBytes();
+                        sock6.sa_scope_id = (uint)destination.ScopeId;
+                        IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(SOCKADDRIPV6)));
+                        Marshal.StructureToPtr(sock6, ptr, true);
+                        result = GetBestInterfaceEx(ptr, out interfaceIndex);
+                        Marshal.FreeHGlobal(ptr);
                         
                         // for ipv6
                         if(result != 0)
@@ -265,7 +265,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
                     }
                     #region Проверки на подключенного клиента ( клиент защищенный запрос не должен получить )
 
-                    string targetAddress = targetlcl.Address;
+                    string targetAddress = currentTarget.Address;
                     IPEndPoint rep = client.Client.RemoteEndPoint as IPEndPoint;
                     bool isTargetClient = rep != null && targetAddress.Equals((rep.Address.IsIPv4MappedToIPv6 ? rep.Address.MapToIPv4() : rep.Address).ToString());
 
@@ -371,9 +371,9 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
         void GetContent(string filename, Stream stream)
         {
             byte[] data = null;
-            if (filename.Equals(targetlcl.FirmwareSourceFile.ParentMasterFileName))
+            if (filename.Equals(currentTarget.FirmwareSourceFile.ParentMasterFileName))
             {
-                data = TelbeliaFirmwareUpgrader.mstrfStreambyte;
+                data = TelbeliaFirmwareUpgrader.parentMasterFileBytes;
             }
             else
             {
@@ -456,10 +456,10 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
                 {
                 }
             } while (!string.IsNullOrEmpty(line));
-            IEnumerable<string> result2 = null;
-            if (result.Headers.TryGetValues("Content-Length", out result2))
+            IEnumerable<string> contentLengthValues = null;
+            if (result.Headers.TryGetValues("Content-Length", out contentLengthValues))
             {
-                int contentLength = int.Parse(result2.ElementAt(0));
+                int contentLength = int.Parse(contentLengthValues.ElementAt(0));
                 int readCount = 0;
                 MemoryStream contentStream = new MemoryStream();
                 while (readCount < contentLength)

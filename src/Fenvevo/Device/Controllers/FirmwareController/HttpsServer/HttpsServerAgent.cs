@@ -164,11 +164,11 @@ namespace Fenvevo.Device.Controllers.FirmwareController.HttpsServer
 
         public bool CanAccess(HttpsServerBindingParams parameters)
         {
-            using (var client1 = new HttpClient() { Timeout = TimeSpan.FromSeconds(5) })
+            using (var client = new HttpClient() { Timeout = TimeSpan.FromSeconds(5) })
             {
                 try
                 {
-                    return client1.GetAsync($"http://{parameters.Address}:{parameters.Port}/")
+                    return client.GetAsync($"http://{parameters.Address}:{parameters.Port}/")
                 .GetAwaiter()
                 .GetResult()
                 .StatusCode == HttpStatusCode.Forbidden;

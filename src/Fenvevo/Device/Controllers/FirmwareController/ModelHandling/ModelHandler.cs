@@ -298,9 +298,9 @@ namespace Fenvevo.Device.Controllers.FirmwareController.ModelHandling
 					supportedFirmwareKeyword.Add(kmFirmware.Key);
 				}
 			}
-			foreach (var firmawre in supportedFirmwareKeyword)
+			foreach (var keyword in supportedFirmwareKeyword)
 			{
-				if (masterFileContents.Contains(firmawre))
+				if (masterFileContents.Contains(keyword))
 				{
 					return true;
 				}
@@ -320,10 +320,10 @@ namespace Fenvevo.Device.Controllers.FirmwareController.ModelHandling
 						supportedCodenameModel.AddRange(codenameItem.Value.Models);
 					}
 				}
-				foreach (var firmawre in supportedCodenameModel)
+				foreach (var supportedModel in supportedCodenameModel)
 				{
 					// Exact, case-sensitive match on the model name.
-					if (firmawre.Equals(model))
+					if (supportedModel.Equals(model))
 					{
 						return true;
 					}
@@ -466,11 +466,11 @@ namespace Fenvevo.Device.Controllers.FirmwareController.ModelHandling
 			bool result = false;
 			if (null != groupNames)
 			{
-				List<string> modelEnumerator = _modelGroups.Keys.ToList();
+				List<string> definedGroupNames = _modelGroups.Keys.ToList();
 				List<string> groupList = new List<string>(groupNames);
 				// For example, with groups {"Zeus4": ["M1"]}, asking for "M1" against
 				// ["Zeus4","Iris2"] gives true, and "Iris2" is skipped if it is not defined.
-				result = groupList.Where(modelEnumerator.Contains).Any(group => _modelGroups[group].Contains(modelName));
+				result = groupList.Where(definedGroupNames.Contains).Any(group => _modelGroups[group].Contains(modelName));
 			}
 			return result;
 		}

@@ -109,11 +109,11 @@ public sealed class SoapFirmwareUpdateCommunicator
 		Log.Debug("SoapFirmwareUpdateCommunicator.CheckDownloadStatus(): Started");
 		var result = new DownloadStatusResult();
 		// The id comes from the Id returned by SendUpdateRequest.
-		var response = new get_download_statusRequest { id = id };
+		var request = new get_download_statusRequest { id = id };
 
 		try
 		{
-			var downloadStatusResponse = _firmwareUpdateService.get_download_status(response);
+			var downloadStatusResponse = _firmwareUpdateService.get_download_status(request);
 
 			// A null response leaves Result and Status at their defaults instead of failing.
 			if (downloadStatusResponse != null)

@@ -37,11 +37,11 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders
         }
 
         /// <summary>
-        /// These statics are shared by all instances; CreateParentMasterFile reads targetglbl, so
+        /// These statics are shared by all instances; CreateParentMasterFile reads currentTarget, so
         /// two upgrades running at once can mix their targets.
         /// </summary>
-        public static byte[] mstrfStreambyte;
-        public static UpgradeTarget targetglbl;
+        public static byte[] parentMasterFileBytes;
+        public static UpgradeTarget currentTarget;
         public static int firmwareCount;
 
         public override UpgradeResult Upgrade(UpgradeTarget target)
@@ -76,7 +76,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders
             var server = HttpServerAgentFactory.GetHttpServerAgent();
             var serverAgent = HttpsServerAgentFactory.GetHttpsServerAgent();
             target.ServerAgent = serverAgent;
-            targetglbl = target;
+            currentTarget = target;
             var communicator = DeviceCommunicatorFactory.GetDeviceAccessor();
 
             try
@@ -108,7 +108,7 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders
                     }
                     // The master file is built after the server starts and its bytes are kept in a
                     // static field.
-                    mstrfStreambyte = CreateParentMasterFile();
+                    parentMasterFileBytes = CreateParentMasterFile();
                     WriteLog(target, "Parent Master File is generated: " + target.FirmwareSourceFile.ParentMasterFileName);
                 }
                 catch (UnauthorizedAccessException ex)
@@ -287,45 +287,45 @@ namespace Fenvevo.Device.Controllers.FirmwareController.Upgraders
         /// </summary>
         private byte[] CreateParentMasterFile()
         {
-            string mstrf = "VER\t1.0\n";
+            string masterFile = "VER\t1.0\n";
             
-            mstrf += string.Format("THIS\t{0}\tP", targetglbl.FirmwareSourceFile.ParentMasterFileName);
+            masterFile += string.Format("THIS\t{0}\tP", currentTarget.FirmwareSourceFile.ParentMasterFileName);
 
             if (this.firmware.Func == Firmware.FIRMWARE_FUNC_MFP)
             {
                 // MFP firmware gets an extra field on the THIS line.
-                mstrf += "\txxxx";
+                masterFile += "\txxxx";
             }
-            mstrf += "\n";
+            masterFile += "\n";
             foreach (FirmwareInformation fw in LocalFwlist)
             {
                 // Stays 0 when no decrypted file matches the firmware name; if several match, the
                 // sum continues over all of them.
-                int ur = 0;
+                int checksum = 0;
                 foreach (var file in LocalDecryptedFiles)
                 {
                    if (file.Key.Equals(fw.Name))
                    {
-                       foreach (byte rs in file.Value)
+                       foreach (byte dataByte in file.Value)
                        {
-                           // 16-bit rotate right then add each byte, masked to 16 bits. From ur =
-                           // 1, byte 2: rotate gives 0x8000, plus 2 gives 0x8002 (32770).
-                           ur = (ur >> 1) + ((ur & 1) << 15);
-                           ur += (0xff & rs);
-                           ur &= 0xffff;
+                           // 16-bit rotate right then add each byte, masked to 16 bits. From
+                           // checksum = 1, byte 2: rotate gives 0x8000, plus 2 gives 0x8002 (32770).
+                           checksum = (checksum >> 1) + ((checksum & 1) << 15);
+                           checksum += (0xff & dataByte);
+                           checksum &= 0xffff;
                        }
                    }
                }
                
                // "00000" pads to at least five digits; the largest 16-bit value, 65535, fits
                // exactly.
-               mstrf += fw.FwType + "\t" + fw.Name + "\tP" + "\t" + ur.ToString("00000") + "\n";
-               mstrf += "VER_" + fw.FwType + "\t" + fw.NewVersion + "\n";
+               masterFile += fw.FwType + "\t" + fw.Name + "\tP" + "\t" + checksum.ToString("00000") + "\n";
+               masterFile += "VER_" + fw.FwType + "\t" + fw.NewVersion + "\n";
             }
 
             // Encoding.Default is the system ANSI code page, so non-ASCII file names encode
             // differently per machine.
-            return Encoding.Default.GetBytes(mstrf);
+            return Encoding.Default.GetBytes(masterFile);
         }    
     }
 }
