@@ -180,18 +180,18 @@ namespace FW_Upgrade_Tool.Classes
                 return;
             }
 
-            byte[] broadcastAddress = new byte[localAddressBytes.Length];
+            byte[] networkAddress = new byte[localAddressBytes.Length];
 
             // üîπ T√≠nh ƒë·ªãa ch·ªâ m·∫°ng (Network Address)
-            for (int i = 0; i < broadcastAddress.Length; i++)
-            {
-                broadcastAddress[i] = (byte)(localAddressBytes[i] & subnetMaskBytes[i]);
-            }
-
-            byte[] networkAddress = new byte[broadcastAddress.Length];
             for (int i = 0; i < networkAddress.Length; i++)
             {
-                networkAddress[i] = i == networkAddress.Length - 1 ? (byte)(broadcastAddress[i] | 0x01) : (byte)(broadcastAddress[i] | 0x00);
+                networkAddress[i] = (byte)(localAddressBytes[i] & subnetMaskBytes[i]);
+            }
+
+            byte[] firstIpAddress = new byte[networkAddress.Length];
+            for (int i = 0; i < firstIpAddress.Length; i++)
+            {
+                firstIpAddress[i] = i == firstIpAddress.Length - 1 ? (byte)(networkAddress[i] | 0x01) : (byte)(networkAddress[i] | 0x00);
             }
             
             // üîπ T√≠nh ƒë·ªãa ch·ªâ Broadcast (Broadcast Address)
@@ -206,10 +206,10 @@ namespace FW_Upgrade_Tool.Classes
             {
                 // The last byte's host bits are masked with 0xFE so the range stops one below the
                 // broadcast address. Example: for a /24 the range ends at .254, not .255.
-                lastIpAddress[i] = i == lastIpAddress.Length - 1 ? (byte)(broadcastAddress[i] | (invertedSubnetMask[i] & 0xFE)) : (byte)(broadcastAddress[i] | (invertedSubnetMask[i] & 0xFF));
+                lastIpAddress[i] = i == lastIpAddress.Length - 1 ? (byte)(networkAddress[i] | (invertedSubnetMask[i] & 0xFE)) : (byte)(networkAddress[i] | (invertedSubnetMask[i] & 0xFF));
             }
 
-            IPAddress computedStartIp = new IPAddress(networkAddress);
+            IPAddress computedStartIp = new IPAddress(firstIpAddress);
             IPAddress computedEndIp = new IPAddress(lastIpAddress);
 
             SearchIpRange(computedStartIp, computedEndIp, token);
