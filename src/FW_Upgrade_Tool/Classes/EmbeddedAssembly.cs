@@ -19,7 +19,7 @@ namespace FW_Upgrade_Tool.Classes
             if (dic == null)
                 dic = new Dictionary<string, Assembly>();
 
-            byte[] ba = null;
+            byte[] assemblyBytes = null;
             Assembly asm = null;
             Assembly curAsm = Assembly.GetExecutingAssembly();
 
@@ -30,13 +30,13 @@ namespace FW_Upgrade_Tool.Classes
 
                 // Assumes a seekable stream no larger than int.MaxValue and a single Read that
                 // fills the buffer.
-                ba = new byte[(int)stm.Length];
-                stm.Read(ba, 0, (int)stm.Length);
+                assemblyBytes = new byte[(int)stm.Length];
+                stm.Read(assemblyBytes, 0, (int)stm.Length);
                 try
                 {
                     // When loading from bytes fails, the bytes are written to a temp file and
                     // loaded from disk instead.
-                    asm = Assembly.Load(ba);
+                    asm = Assembly.Load(assemblyBytes);
                     // Dictionary.Add throws if the same assembly is loaded twice.
                     dic.Add(asm.FullName, asm);
                     return;
@@ -53,13 +53,13 @@ namespace FW_Upgrade_Tool.Classes
             {
                 // Hex SHA-1 of the embedded bytes; an existing temp file with the same hash is
                 // reused rather than rewritten.
-                string fileHash = BitConverter.ToString(sha1.ComputeHash(ba)).Replace("-", string.Empty);
+                string fileHash = BitConverter.ToString(sha1.ComputeHash(assemblyBytes)).Replace("-", string.Empty);
 
                 tempFile = Path.GetTempPath() + fileName;
                 if (File.Exists(tempFile))
                 {
-                    byte[] bb = File.ReadAllBytes(tempFile);
-                    string tempFileHash = BitConverter.ToString(sha1.ComputeHash(bb)).Replace("-", string.Empty);
+                    byte[] tempFileBytes = File.ReadAllBytes(tempFile);
+                    string tempFileHash = BitConverter.ToString(sha1.ComputeHash(tempFileBytes)).Replace("-", string.Empty);
 
                     if (fileHash == tempFileHash)
                     {
@@ -78,7 +78,7 @@ namespace FW_Upgrade_Tool.Classes
 
             if (!fileOk)
             {
-                File.WriteAllBytes(tempFile, ba);
+                File.WriteAllBytes(tempFile, assemblyBytes);
             }
 
             asm = Assembly.LoadFile(tempFile);
